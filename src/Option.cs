@@ -1,0 +1,48 @@
+using UnityEngine;
+
+public class Option : MonoBehaviour
+{
+	[HideInInspector]
+	public GameObject overlay;
+
+	private Transform thisTr;
+
+	private float timeScale;
+
+	private void Awake()
+	{
+		thisTr = base.transform;
+	}
+
+	private void Start()
+	{
+		timeScale = Time.timeScale;
+		Time.timeScale = 0f;
+	}
+
+	private void CloseOption()
+	{
+		CloseOverlay();
+		PrefabControl.RemoveObject(base.gameObject);
+		Time.timeScale = timeScale;
+	}
+
+	private void CloseOverlay()
+	{
+		if (overlay != null)
+		{
+			PrefabControl.RemoveObject(overlay);
+		}
+	}
+
+	public void OnClickCloseButton()
+	{
+		CloseOption();
+	}
+
+	public void OnClickLobbyButton()
+	{
+		CloseOption();
+		SceneControl.MoveMainScene(thisTr.parent);
+	}
+}
