@@ -14,7 +14,7 @@ public class IntEncrypt
 
 	private bool m_bSave_Load;
 
-	public IntEncrypt(int iDefault, string szKey, bool bSave_Load)
+	public IntEncrypt(int iDefault, string szKey, bool bSave_Load = true)
 	{
 		m_iDefault = iDefault;
 		m_szKey = szKey;

@@ -23,7 +23,7 @@ public class NetworkControl : MonoBehaviour
 
 	private static UnityEngine.Object lockObj = new UnityEngine.Object();
 
-	private static NetworkControl Inst
+	internal static NetworkControl Inst
 	{
 		get
 		{
@@ -258,7 +258,7 @@ public class NetworkControl : MonoBehaviour
 		StartCoroutine(SendData(path, data.ToJson(), resultDelegate, errorDelegate));
 	}
 
-	private void send(string path, JsonData data, ResultDelegate resultDelegate = null, ErrorDelegate errorDelegate = null)
+	internal void send(string path, JsonData data, ResultDelegate resultDelegate = null, ErrorDelegate errorDelegate = null)
 	{
 		if (DataControl.GetUID() == 0L)
 		{
