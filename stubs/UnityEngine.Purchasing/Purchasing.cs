@@ -1,5 +1,5 @@
 // Stand-in for Unity's purchasing API (not Unity's code): a store with no billing behind it.
-// Initialize answers with the products it was given; a purchase is declined unless a test's own
+// Initialize answers with the products it was given, priced as LocalizedPrices says; a purchase is declined unless a test's own
 // call sets TestPays, and then it is paid with a receipt in the store's form. Apple's restore
 // finds nothing to restore.
 using System;
@@ -75,9 +75,9 @@ namespace UnityEngine.Purchasing
 	// Prices are null unless set.
 	public class ProductMetadata
 	{
-		public string localizedPriceString { get; set; }
-		public string isoCurrencyCode { get; set; }
-		public decimal localizedPrice { get; set; }
+		public string localizedPriceString { get; internal set; }
+		public string isoCurrencyCode { get; internal set; }
+		public decimal localizedPrice { get; internal set; }
 	}
 
 	public class Product
@@ -129,6 +129,9 @@ namespace UnityEngine.Purchasing
 		// Only a test's own call sets it: then purchases are paid.
 		public static bool TestPays { get; set; }
 
+		// The store's localized price labels by product id; none unless set.
+		public static readonly Dictionary<string, string> LocalizedPrices = new Dictionary<string, string>();
+
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			StandInStore store = new StandInStore(listener, builder.productIds);
@@ -144,7 +147,7 @@ namespace UnityEngine.Purchasing
 		public StandInStore(IStoreListener listener, IEnumerable<string> ids)
 		{
 			this.listener = listener;
-			products = new ProductCollection { all = ids.Select(id => new Product { definition = { id = id } }).ToArray() };
+			products = new ProductCollection { all = ids.Select(id => new Product { definition = { id = id }, metadata = { localizedPriceString = UnityPurchasing.LocalizedPrices.GetValueOrDefault(id) } }).ToArray() };
 		}
 
 		public ProductCollection products { get; }
