@@ -162,11 +162,11 @@ public class StoreTests : GameTest
 	[Fact]
 	public void EventClaimsGrantOnceAndNeedAUid()
 	{
+		Server.TimeEventSeconds = 0;
 		BuyPoint shop = MakeShop();
 		shop.OnClickGift();
 		shop.OnClickSpecial();
 		Assert.Equal(0, Overlays(shop));
-		Server.TimeEventSeconds = 0;
 		Registered();
 		Until(() => DataControl.EventData != null);
 		shop = MakeShop();
