@@ -495,15 +495,13 @@ public class DataControl : MonoBehaviour {
 
 	private static void Recv_Facebook_Info(JsonData item)
 	{
-		// Decremented before the null check, so a reply without DATA still counts as answered.
+		// A reply without DATA still counts as answered.
 		Inst.m_iFacebook_Recv_Count --;
 		
-		if(item ["DATA"] == null)
+		if(item ["DATA"] != null)
 		{
-			return;
+			Inst.friend_list.Add(item["DATA"]);
 		}
-			
-		Inst.friend_list.Add(item["DATA"]);
 		
 		if(IsFacebookLoadDone())
 		{
