@@ -98,6 +98,7 @@ public class StoreTests : GameTest
 		Tapjoy.AwardCurrency(20);
 		BuyPoint shop = MakeShop();
 		Assert.Equal(250, DataControl.Point);
+		Until(() => Server.TapjoyPoints(uid) == 50);
 		MakeShop();
 		Assert.Equal(250, DataControl.Point);
 
@@ -132,6 +133,11 @@ public class StoreTests : GameTest
 		DataControl.EventTime = 0;
 		EngineHost.Frame();
 		Assert.Equal("bt_buypoint_0", shop.timeEventButtonImage.sprite.name);
+
+		UnityPurchasing.LocalizedPrices["runningdog.buypoint_slot4"] = "39,000 won";
+		StoreReady();
+		UnityPurchasing.LocalizedPrices.Clear();
+		Assert.Equal("$1.99,$4.99,$9.99,39,000 won", string.Join(",", MakeShop().buyButtonText.Select(t => t.text)));
 	}
 
 	[Fact]
