@@ -6,10 +6,8 @@ using UnityEngine.UI;
 /// </summary>
 public class PrefabControl {
 
-	/// <summary>
-	/// Seconds a notice stays on screen.
-	/// </summary>
-	public static float noticeTime = 1.5f;
+	// Seconds a notice stays on screen.
+	private const float noticeTime = 1.5f;
 
 	// Covers the screen and blocks touches under it.
 	public static GameObject MakeOverlay(Transform parent) {

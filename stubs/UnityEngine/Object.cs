@@ -187,10 +187,6 @@ namespace UnityEngine
 			parentTr = newParent;
 			newParent?.children.Add(this);
 		}
-
-		public int childCount => children.Count;
-
-		public Transform GetChild(int index) => children[index];
 	}
 
 	public class RectTransform : Transform
