@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net.Http;
 using LitJson;
 using UnityEngine;
@@ -120,13 +121,17 @@ public class NetworkTests : GameTest
 	{
 		Registered();
 		string answers = "";
+		Stopwatch watch = Stopwatch.StartNew();
+		NetworkControl.Send_Buy_Dog("GooglePlay", "p", "o", "damaged", "s", item => answers += "x,", () => answers += "damaged,");
+		Until(() => answers == "damaged,");
+		Assert.True(watch.Elapsed.TotalSeconds < 5);
 		NetworkControl.Send_Get_Ad_Type(item => answers += item["AD_TYPE"] + ",");
 		NetworkControl.Send_Buy_Dog("GooglePlay", "p", "o", "{\"productId\":\"p\",\"orderId\":\"o\"}", "s", item => answers += "buy,", () => answers += "x,");
 		NetworkControl.Send_Buy_Dog("GooglePlay", "p", "o", "{\"productId\":\"p\",\"orderId\":\"other\"}", "s", item => answers += "x,", () => answers += "refused,");
 		NetworkControl.Send_Buy_Dog_Ios("AppleAppStore", "receipt", item => answers += "ios,", null);
 		NetworkControl.Send_Restore_Dog_Ios("AppleAppStore", "receipt", item => answers += "restore,");
 		NetworkControl.Send_Facebook_Delete(item => answers += "delete,");
-		Until(() => answers.Split(',').Length == 7);
+		Until(() => answers.Split(',').Length == 8);
 		foreach (string answer in new[] { "FACEBOOK", "buy", "refused", "ios", "restore", "delete" }) Assert.Contains(answer + ",", answers);
 	}
 

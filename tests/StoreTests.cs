@@ -18,7 +18,7 @@ public class StoreTests : GameTest
 	public void StoreSetUpFindsPacksBySlotName()
 	{
 		Assert.Null(IapControl.GetLocalizePrice("slot2"));
-		UnityPurchasing.LocalizedPrices["runningdog.buypoint_slot2"] = "5,900 won";
+		UnityPurchasing.LocalizedPrices[IapControl.productPointPrefix + "slot2"] = "5,900 won";
 		StoreReady();
 		UnityPurchasing.LocalizedPrices.Clear();
 		Assert.Equal("5,900 won", IapControl.GetLocalizePrice("SLOT2"));
@@ -134,7 +134,7 @@ public class StoreTests : GameTest
 		EngineHost.Frame();
 		Assert.Equal("bt_buypoint_0", shop.timeEventButtonImage.sprite.name);
 
-		UnityPurchasing.LocalizedPrices["runningdog.buypoint_slot4"] = "39,000 won";
+		UnityPurchasing.LocalizedPrices[IapControl.productPointPrefix + "slot4"] = "39,000 won";
 		StoreReady();
 		UnityPurchasing.LocalizedPrices.Clear();
 		Assert.Equal("$1.99,$4.99,$9.99,39,000 won", string.Join(",", MakeShop().buyButtonText.Select(t => t.text)));
@@ -156,7 +156,7 @@ public class StoreTests : GameTest
 		shop.OnClickBuySlot2();
 		Until(() => DataControl.Point == 3700);
 		Assert.Equal("+ 3500", Notice(shop, "NoticePoint"));
-		Assert.Equal("runningdog.buypoint_slot2", Tapjoy.TrackedPurchases.Last());
+		Assert.Equal(IapControl.productPointPrefix + "slot2", Tapjoy.TrackedPurchases.Last());
 		Assert.Equal(conversions + 1, Plugins.DevicePlugin.AdwordsConversions);
 
 		DataControl.SetUID(999999);

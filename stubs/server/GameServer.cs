@@ -112,7 +112,14 @@ namespace Server
 				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
 				string page = context.Request.Url.Segments.Last();
 				JsonObject answer;
-				lock (players) answer = Answer(page, Decode(body));
+				try
+				{
+					lock (players) answer = Answer(page, Decode(body));
+				}
+				catch (Exception)
+				{
+					answer = Fail();
+				}
 				byte[] bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
 				context.Response.ContentType = "application/json";
 				context.Response.OutputStream.Write(bytes);
