@@ -128,22 +128,15 @@ namespace Server
 		}
 
 		// cont= then base64 (with %2B for +) of the JSON and "&sum=" its checksum, XOR 21; null when
-		// the request is malformed or the checksum does not match.
+		// the checksum does not match, and it throws when the request is malformed.
 		public static JsonObject Decode(string body)
 		{
-			try
-			{
-				byte[] bytes = Convert.FromBase64String(body.Substring("cont=".Length).Replace("%2B", "+"));
-				string text = Encoding.UTF8.GetString(bytes.Select(b => (byte)(b ^ 21)).ToArray());
-				int at = text.LastIndexOf("&sum=", StringComparison.Ordinal);
-				string json = text.Substring(0, at);
-				int sum = Encoding.UTF8.GetBytes(json).Sum(b => b) % 1000;
-				return sum == int.Parse(text.Substring(at + "&sum=".Length)) ? JsonNode.Parse(json) as JsonObject : null;
-			}
-			catch (Exception)
-			{
-				return null;
-			}
+			byte[] bytes = Convert.FromBase64String(body.Substring("cont=".Length).Replace("%2B", "+"));
+			string text = Encoding.UTF8.GetString(bytes.Select(b => (byte)(b ^ 21)).ToArray());
+			int at = text.LastIndexOf("&sum=", StringComparison.Ordinal);
+			string json = text.Substring(0, at);
+			int sum = Encoding.UTF8.GetBytes(json).Sum(b => b) % 1000;
+			return sum == int.Parse(text.Substring(at + "&sum=".Length)) ? JsonNode.Parse(json) as JsonObject : null;
 		}
 
 		private JsonObject Answer(string page, JsonObject request)
