@@ -43,15 +43,15 @@ public class ContinueUI : MonoBehaviour
 
             numberText.text = curNumber.ToString( );
 
-            StringBuilder sb = new StringBuilder( );
-            sb.AppendFormat( "{0} / {1}", point, DataControl.iContinueCost );
-            pointText.text = sb.ToString( );
-            // The fill can go above 1 when the points exceed the cost. Unity's Image clamps
-            // fillAmount to the 0 to 1 range.
-            gauge.fillAmount = ( float )point / ( float )DataControl.iContinueCost;
-
             PlaySoundCounting();
         }
+
+        StringBuilder sb = new StringBuilder( );
+        sb.AppendFormat( "{0} / {1}", point, DataControl.iContinueCost );
+        pointText.text = sb.ToString( );
+        // The fill can go above 1 when the points exceed the cost. Unity's Image clamps
+        // fillAmount to the 0 to 1 range.
+        gauge.fillAmount = ( float )point / ( float )DataControl.iContinueCost;
         
         if ( point < DataControl.iContinueCost )
         {

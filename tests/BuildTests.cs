@@ -114,6 +114,12 @@ public class BuildTests : GameTest
 		ui.StopCounting();
 		EngineHost.Run(2f);
 		Assert.Equal("9", ui.numberText.text);
+		DataControl.Point = DataControl.iContinueCost;
+		ui.UpdateInfo();
+		Assert.Equal("9", ui.numberText.text);
+		Assert.Equal($"{DataControl.iContinueCost} / {DataControl.iContinueCost}", ui.pointText.text);
+		Assert.Equal(1f, ui.gauge.fillAmount);
+		Assert.True(ui.continueButton.interactable);
 	}
 
 	[Fact]
