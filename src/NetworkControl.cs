@@ -292,8 +292,17 @@ public class NetworkControl : MonoBehaviour
 		}
 		if (!isTimeOut && rqst.error == null)
 		{
-			JsonData item = JsonMapper.ToObject(rqst.text);
-			if (item["RESULT"].ToString() == "SUCCESS")
+			JsonData item = null;
+			string result = null;
+			try
+			{
+				item = JsonMapper.ToObject(rqst.text);
+				result = item["RESULT"].ToString();
+			}
+			catch (System.Exception)
+			{
+			}
+			if (result == "SUCCESS")
 			{
 				if (resultDelegate != null)
 				{
