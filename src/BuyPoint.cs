@@ -501,8 +501,9 @@ public class BuyPoint : MonoBehaviour
 
     public void OnClickTime( )
     {
-        // The timed bonus can only be claimed when the countdown has reached zero.
-        if( DataControl.EventTime > 0 )
+        // The timed bonus can only be claimed when there is event data and the countdown has
+        // reached zero.
+        if( DataControl.EventData == null || DataControl.EventTime > 0 )
         {
             return;
         }
