@@ -74,9 +74,9 @@ public class NetworkControl : MonoBehaviour
 
 	private void Recv_Regist(JsonData item)
 	{
-		long num = (long)item["UID"];
-		DataControl.SetUID(num);
-		TapjoyUnity.Tapjoy.SetUserID(num.ToString());
+		long uid = (long)item["UID"];
+		DataControl.SetUID(uid);
+		TapjoyUnity.Tapjoy.SetUserID(uid.ToString());
 		DataControl.CheckEvent();
 	}
 
@@ -169,17 +169,17 @@ public class NetworkControl : MonoBehaviour
 
 	public static void Send_Set_Char_Count()
 	{
-		int num = 0;
+		int charCount = 0;
 		for (int i = 0; i < DataControl.iCharCount; i++)
 		{
 			if (DataControl.GetUsableChar(i))
 			{
-				num++;
+				charCount++;
 			}
 		}
 		JsonData jsonData = new JsonData();
 		jsonData["UID"] = DataControl.GetUID();
-		jsonData["DATA"] = num;
+		jsonData["DATA"] = charCount;
 		Inst.send("set_char_count.php", jsonData);
 	}
 
@@ -319,45 +319,45 @@ public class NetworkControl : MonoBehaviour
 
 	public byte[] Encode(char[] text)
 	{
-		byte[] bytes = encoding.GetBytes(text);
-		byte[] bytes2 = encoding.GetBytes($"&sum={GetCheckSum(bytes)}");
-		byte[] array = new byte[bytes.Length + bytes2.Length];
-		System.Buffer.BlockCopy(bytes, 0, array, 0, bytes.Length);
-		System.Buffer.BlockCopy(bytes2, 0, array, bytes.Length, bytes2.Length);
-		byte b = 21;
-		for (int i = 0; i < array.Length; i++)
+		byte[] textBytes = encoding.GetBytes(text);
+		byte[] sumBytes = encoding.GetBytes($"&sum={GetCheckSum(textBytes)}");
+		byte[] message = new byte[textBytes.Length + sumBytes.Length];
+		System.Buffer.BlockCopy(textBytes, 0, message, 0, textBytes.Length);
+		System.Buffer.BlockCopy(sumBytes, 0, message, textBytes.Length, sumBytes.Length);
+		byte key = 21;
+		for (int i = 0; i < message.Length; i++)
 		{
-			array[i] = (byte)(array[i] ^ b);
+			message[i] = (byte)(message[i] ^ key);
 		}
-		byte[] bytes3 = encoding.GetBytes(System.Convert.ToBase64String(array));
-		byte[] array2 = new byte[bytes3.Length * 3];
-		System.Buffer.BlockCopy(contTag, 0, array2, 0, contTag.Length);
-		int num = contTag.Length;
-		for (int j = 0; j < bytes3.Length; j++)
+		byte[] base64Bytes = encoding.GetBytes(System.Convert.ToBase64String(message));
+		byte[] escaped = new byte[base64Bytes.Length * 3];
+		System.Buffer.BlockCopy(contTag, 0, escaped, 0, contTag.Length);
+		int length = contTag.Length;
+		for (int j = 0; j < base64Bytes.Length; j++)
 		{
-			if (bytes3[j].Equals(43))
+			if (base64Bytes[j].Equals(43))
 			{
-				array2[num++] = 37;
-				array2[num++] = 50;
-				array2[num++] = 66;
+				escaped[length++] = 37;
+				escaped[length++] = 50;
+				escaped[length++] = 66;
 			}
 			else
 			{
-				array2[num++] = bytes3[j];
+				escaped[length++] = base64Bytes[j];
 			}
 		}
-		byte[] array3 = new byte[num];
-		System.Buffer.BlockCopy(array2, 0, array3, 0, num);
-		return array3;
+		byte[] result = new byte[length];
+		System.Buffer.BlockCopy(escaped, 0, result, 0, length);
+		return result;
 	}
 
 	private int GetCheckSum(byte[] data)
 	{
-		int num = 0;
+		int sum = 0;
 		for (int i = 0; i < data.Length; i++)
 		{
-			num += data[i];
+			sum += data[i];
 		}
-		return num % 1000;
+		return sum % 1000;
 	}
 }
