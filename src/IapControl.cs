@@ -80,21 +80,21 @@ public class IapControl : MonoBehaviour, IStoreListener
 
 	public static void BuyDog(int charIndex, ResultDelegate _resultDelegate)
 	{
-		int num = 0;
+		int productIndex = 0;
 		if (charIndex == 1)
 		{
-			num = 0;
+			productIndex = 0;
 		}
 		else
 		{
-			num = charIndex - 4;
-			if (num < 0 || num >= Inst.productIds.Length)
+			productIndex = charIndex - 4;
+			if (productIndex < 0 || productIndex >= Inst.productIds.Length)
 			{
 				return;
 			}
 		}
 		Inst.resultDelegate = _resultDelegate;
-		Inst.BuyProductID(Inst.productIds[num]);
+		Inst.BuyProductID(Inst.productIds[productIndex]);
 	}
 
 	public static void BuyPoint(string name, ResultDelegate _resultDelegate)

@@ -41,11 +41,11 @@ public class IntEncrypt
 
 	public int Get()
 	{
-		int num = ((((((m_iEncrypt1 ^ GetKey1(6)) - GetKey1(5)) ^ GetKey1(4)) + GetKey1(3)) ^ GetKey1(2)) - GetKey1(1)) ^ GetKey1(0);
-		int num2 = ((((((m_iEncrypt2 ^ GetKey2(6)) - GetKey2(5)) ^ GetKey2(4)) + GetKey2(3)) ^ GetKey2(2)) - GetKey2(1)) ^ GetKey2(0);
-		if (num == num2)
+		int iData1 = ((((((m_iEncrypt1 ^ GetKey1(6)) - GetKey1(5)) ^ GetKey1(4)) + GetKey1(3)) ^ GetKey1(2)) - GetKey1(1)) ^ GetKey1(0);
+		int iData2 = ((((((m_iEncrypt2 ^ GetKey2(6)) - GetKey2(5)) ^ GetKey2(4)) + GetKey2(3)) ^ GetKey2(2)) - GetKey2(1)) ^ GetKey2(0);
+		if (iData1 == iData2)
 		{
-			return num;
+			return iData1;
 		}
 		Set(m_iDefault);
 		return m_iDefault;
