@@ -31,7 +31,7 @@ public class ContinueUI : MonoBehaviour
 
     public void UpdateInfo( )
     {
-        int point = DataControl.Point; ;
+        int point = DataControl.Point;
 
         // The countdown resets only while counting is active, so refreshing the points after a
         // shop visit with counting stopped keeps the remaining time.

@@ -475,10 +475,9 @@ public class DataControl : MonoBehaviour {
 			Inst.friend_list.Clear();
 			List<string> friend_ids = FacebookControl.GetFriendIds ();
 
-			int iStep = friend_ids.Count;
 			// With zero friends the count is 0, so the load reports done at once, but no sort or
 			// send happens.
-			Inst.m_iFacebook_Recv_Count = iStep;
+			Inst.m_iFacebook_Recv_Count = friend_ids.Count;
 
 			for(int i=0; i<friend_ids.Count; i++)
 			{
