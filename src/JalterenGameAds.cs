@@ -56,6 +56,6 @@ public class JalterenGameAds : MonoBehaviour
 		{
 			Object.Destroy(overlay);
 		}
-		Object.Destroy(base.gameObject);
+		Object.Destroy(gameObject);
 	}
 }

@@ -11,7 +11,7 @@ public class Option : MonoBehaviour
 
 	private void Awake()
 	{
-		thisTr = base.transform;
+		thisTr = transform;
 	}
 
 	private void Start()
@@ -23,7 +23,7 @@ public class Option : MonoBehaviour
 	private void CloseOption()
 	{
 		CloseOverlay();
-		PrefabControl.RemoveObject(base.gameObject);
+		PrefabControl.RemoveObject(gameObject);
 		Time.timeScale = timeScale;
 	}
 
